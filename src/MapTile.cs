@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MapTile {
+	public LevelObjectType type;
+	public bool below;
+}
