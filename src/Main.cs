@@ -1186,8 +1186,7 @@ public class Main : MonoBehaviour
     private void OnOlmecDies()
     {
         Sounds.Instance.playFx(Sounds.Instance.olmecDies);
-        // First() throws when there is no olmec door, so the null check never applies.
-        LevelObject olmecDoor = Queries.FindByType(LevelObjectType.OlmecDoor, world).First();
+        LevelObject olmecDoor = Queries.FindByType(LevelObjectType.OlmecDoor, world).FirstOrDefault();
 
         if (olmecDoor != null)
         {

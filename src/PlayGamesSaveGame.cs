@@ -27,6 +27,13 @@ public class PlayGamesSaveGame : MonoBehaviour
 
     public void Save(SaveGame save)
     {
+        Open((status, metadata) =>
+        {
+            if (status == SavedGameRequestStatus.Success)
+            {
+                Commit(save, metadata, (commitStatus, committed) => { });
+            }
+        });
     }
 
     public void Load()

@@ -1,0 +1,5 @@
+public enum RollType
+{
+	Reset,
+	Other
+}

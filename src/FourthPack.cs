@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+public class FourthPack : LevelPackBase
+{
+	public FourthPack()
+	{
+		Levels = new List<LevelBase> { new TransportMaucoon() };
+	}
+}

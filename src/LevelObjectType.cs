@@ -1,0 +1,25 @@
+public enum LevelObjectType
+{
+	Ball,
+	Boulder,
+	Breakable,
+	Cloud,
+	Door,
+	Elevator,
+	Fatty,
+	Goal,
+	Hero,
+	HorizontalLog,
+	Ice,
+	Kamikaze,
+	Lava,
+	Mine,
+	Nothing,
+	Olmec,
+	OlmecDoor,
+	Pit,
+	Static,
+	Teleport,
+	Toggle,
+	VerticalLog
+}
