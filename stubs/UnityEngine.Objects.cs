@@ -297,17 +297,16 @@ namespace UnityEngine
         public AudioClip(string name) { this.name = name; }
     }
 
-    /// <summary>Plays nothing aloud: it keeps what it was told.</summary>
+    /// <summary>This machine has no sound device: playing makes no sound.</summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public bool mute;
         public float volume = 1f;
-        public AudioClip lastPlayed;
 
-        public void Play() { lastPlayed = clip; }
+        public void Play() { }
 
-        public void PlayOneShot(AudioClip oneShot) { lastPlayed = oneShot; }
+        public void PlayOneShot(AudioClip oneShot) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

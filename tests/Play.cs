@@ -87,8 +87,10 @@ public class Play : IDisposable
 
     public string Score { get { return GameObject.Find("Score").GetComponentInChildren<UnityEngine.UI.Text>().text; } }
 
+    /// <summary>Behaviours and tween callbacks log their exceptions and go on; a test fails on any.</summary>
     public void Dispose()
     {
+        Assert.DoesNotContain("Exception", Log.ToString());
         Engine.Reset();
         DOTween.Clear();
         Engine.Out = Console.Out;

@@ -128,7 +128,6 @@ public class RuleTests
 
         Assert.DoesNotContain(play.World, o => o.Type == LevelObjectType.Olmec || o.Type == LevelObjectType.OlmecDoor);
         Assert.Equal('g', play.At(7, 1));
-        Assert.DoesNotContain("Exception", play.Log.ToString());
     }
 
     /// <summary>The test pack is registered in development builds only; it is added here the same way.</summary>
