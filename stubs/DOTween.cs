@@ -79,10 +79,6 @@ namespace DG.Tweening
         internal static Vector3 Lerp(Vector3 from, Vector3 to, float e) { return e == 1f ? to : from + (to - from) * e; }
     }
 
-    public class Tweener : Tween
-    {
-    }
-
     /// <summary>Runs its inserted tweens on its own time line and calls its callbacks on the way.</summary>
     public class Sequence : Tween
     {
@@ -128,10 +124,10 @@ namespace DG.Tweening
         internal static readonly List<Tween> tweens = new List<Tween>();
         private static DOTweenComponent driver;
 
-        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
+        public static Tween To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
         {
             float start = 0;
-            return Add(new Tweener { duration = duration, begin = () => start = getter(), apply = e => setter(Tween.Lerp(start, endValue, e)) });
+            return Add(new Tween { duration = duration, begin = () => start = getter(), apply = e => setter(Tween.Lerp(start, endValue, e)) });
         }
 
         public static Sequence Sequence()
@@ -210,22 +206,22 @@ namespace DG.Tweening
     {
         public static Tween DelayedCall(float delay, TweenCallback callback)
         {
-            return DOTween.Add(new Tweener { duration = delay, onComplete = callback });
+            return DOTween.Add(new Tween { duration = delay, onComplete = callback });
         }
     }
 
     public static class ShortcutExtensions
     {
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
+        public static Tween DOMove(this Transform target, Vector3 endValue, float duration)
         {
             var start = Vector3.zero;
-            return DOTween.Add(new Tweener { duration = duration, begin = () => start = target.position, apply = e => target.position = Tween.Lerp(start, endValue, e) });
+            return DOTween.Add(new Tween { duration = duration, begin = () => start = target.position, apply = e => target.position = Tween.Lerp(start, endValue, e) });
         }
 
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tween DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
         {
             float start = 0;
-            return DOTween.Add(new Tweener
+            return DOTween.Add(new Tween
             {
                 duration = duration,
                 begin = () => start = target.localPosition.x,
@@ -238,11 +234,11 @@ namespace DG.Tweening
         }
 
         /// <summary>Shakes with a fading strength, then puts the camera back where it was.</summary>
-        public static Tweener DOShakePosition(this Camera target, float duration, Vector3 strength, int vibrato, float randomness)
+        public static Tween DOShakePosition(this Camera target, float duration, Vector3 strength, int vibrato, float randomness)
         {
             var start = Vector3.zero;
             var shaken = target.transform;
-            return DOTween.Add(new Tweener
+            return DOTween.Add(new Tween
             {
                 duration = duration,
                 ease = Ease.Linear,

@@ -200,13 +200,7 @@ namespace UnityEngine
             {
                 building = false;
             }
-            foreach (var gameObject in objects.Skip(first).ToList())
-            {
-                if (gameObject.activeInHierarchy)
-                {
-                    gameObject.components.ToList().ForEach(Awake);
-                }
-            }
+            objects.Skip(first).Where(g => g.transform.parent is null).ToList().ForEach(AwakeTree);
         }
 
         private static List<Component> Live()
