@@ -63,7 +63,7 @@ public class JobTests
     }
 
     [Fact]
-    public void ArrowKeyAndSwipeRollTheHeroOneTileAndCountASteps()
+    public void ArrowKeyAndSwipeRollTheHeroOneTileAndCountAStep()
     {
         using var play = new Play();
         play.Click("ori_0");
