@@ -53,11 +53,12 @@ public static class Queries
 
 	/// <summary>
 	/// Only objects that can occupy a tile take its room; pit pieces, toggles, mines, lava and balls
-	/// do not.
+	/// do not. A wall stands from the pit floor up, so it takes its tile's room on the layers below it too.
 	/// </summary>
 	public static List<LevelObject> GetOccupyingObjectsOnLayer(Vector2 coordinate, int layer, List<LevelObject> world)
 	{
-		return world.Where(x => x.CanOccupy() && x.Position2D == coordinate && GetLayer(x) == layer).ToList();
+		return world.Where(x => x.CanOccupy() && x.Position2D == coordinate
+			&& (GetLayer(x) == layer || x.Type == LevelObjectType.Static && GetLayer(x) > layer)).ToList();
 	}
 
 	public static List<LevelObject> GetOccupyingObjectsOnSameLayer(Vector2 coordinate, LevelObject obj, List<LevelObject> world)

@@ -90,6 +90,19 @@ public class RuleTests
     }
 
     [Fact]
+    public void APieceInThePitCannotMoveUnderAWall()
+    {
+        using var play = new Play();
+        play.Open("sec", 0);
+
+        play.Keys(Up, Up, Left, Left);
+        var before = Scenes.Show();
+        play.Keys(Left, Left);
+        Assert.Equal(before, Scenes.Show());
+        Assert.Equal("4 / 14", play.Score);
+    }
+
+    [Fact]
     public void AKamikazeExplodesWithWhatItIsPushedInto()
     {
         using var play = OpenTestLevel(2);
