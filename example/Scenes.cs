@@ -93,7 +93,7 @@ public static class Scenes
         optionsCanvas.AddComponent<Canvas>().enabled = false;
         var options = optionsCanvas.AddComponent<Options>();
         Button("RemoveAds", optionsCanvas, options.OnNoAdsClicked);
-        Button("Achievements", optionsCanvas, options.OnAchievementsClicked);
+        Button("AchievementsBtn", optionsCanvas, options.OnAchievementsClicked);
         Button("Close", optionsCanvas, options.OnCloseClicked);
     }
 
@@ -161,6 +161,7 @@ public static class Scenes
         if (scene == "Game" && main != null)
         {
             lines.Add("Score " + GameObject.Find("Score").GetComponentInChildren<Text>().text);
+            if (Sounds.Instance.fxSource.mute) lines.Add("Sound off");
             var world = (List<LevelObject>)typeof(Main).GetField("world", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main.GetComponent<Main>());
             var xs = world.Select(o => (int)o.Position2D.x).ToList();
             var ys = world.Select(o => (int)o.Position2D.y).ToList();

@@ -297,7 +297,7 @@ namespace UnityEngine
 
     public static class Application
     {
-        private static string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "grid-puzzle");
+        private static string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "grid-puzzle");
 
         /// <summary>The host may point it elsewhere; the folder is made when it is asked for.</summary>
         public static string persistentDataPath

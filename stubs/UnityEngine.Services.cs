@@ -1,6 +1,6 @@
 // Stand-in for the game engine's service modules: Analytics (prints each event), Advertisements
 // (an ad service that has no ad ready), Purchasing (a billing service that answers unpaid) and the
-// sign-in and leaderboard service behind Social.
+// sign-in and leaderboard service behind Social (prints each report).
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
@@ -127,7 +127,7 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine
 {
-    /// <summary>Signs the local user in on request and keeps what was reported.</summary>
+    /// <summary>Signs the local user in on request, prints what was reported and keeps it.</summary>
     public static class Social
     {
         private static LocalUser user = new LocalUser();
@@ -139,12 +139,14 @@ namespace UnityEngine
         public static void ReportScore(long score, string board, Action<bool> callback)
         {
             Reported.Add(new KeyValuePair<string, double>(board, score));
+            Debug.Log("Social: " + board + " " + score);
             callback(true);
         }
 
         public static void ReportProgress(string achievementId, double progress, Action<bool> callback)
         {
             Reported.Add(new KeyValuePair<string, double>(achievementId, progress));
+            Debug.Log("Social: " + achievementId + " " + progress);
             callback(true);
         }
 
