@@ -454,8 +454,8 @@ public class GameManager : MonoBehaviour
 	 */
 	public SaveGame MergeSaveGames(SaveGame save1, SaveGame save2)
 	{
-		// Both inputs are left unchanged. Version, gpgsLoginStatus, lastLevelStarted and
-		// lastSceneOpened come from the new default save, not from either input.
+		// Both inputs are left unchanged. Version comes from the new default save; gpgsLoginStatus,
+		// lastLevelStarted and lastSceneOpened are kept from save1, the local save when merging with it.
 		SaveGame newSave = CreateNewSaveGame ();
 
 		if (save1 != null && save2 != null) 
@@ -466,6 +466,9 @@ public class GameManager : MonoBehaviour
 			newSave.lastModified = mostRecentSave.lastModified;
 			// The purchase is kept if either copy has it, so a merge never loses it.
 			newSave.noAds = save1.noAds || save2.noAds;
+			newSave.gpgsLoginStatus = save1.gpgsLoginStatus;
+			newSave.lastLevelStarted = save1.lastLevelStarted;
+			newSave.lastSceneOpened = save1.lastSceneOpened;
 
 			Dictionary<string, LevelCompletion> mergedLevelData = new Dictionary<string, LevelCompletion>(save1.levelData);
 			// For each level, the higher enum value wins.

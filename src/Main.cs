@@ -226,6 +226,10 @@ public class Main : MonoBehaviour
                 var options = new ShowOptions { resultCallback = HandleRewardVideoCallback };
                 Advertisement.Show("rewardedVideo", options);
             }
+            else
+            {
+                HandleRewardVideoCallback(ShowResult.Failed);
+            }
         }
         else
         {
@@ -239,8 +243,8 @@ public class Main : MonoBehaviour
         switch (result)
         {
             case ShowResult.Failed:
-                break;
             case ShowResult.Skipped:
+                Transition.Instance.PlayTransitionIn(Queries.GetDuckPosition3dOrZero(world) + new Vector3(0, 0.5f, 0), () => OnTransitionInEnded(true));
                 break;
             case ShowResult.Finished:
                 OnDoneShowRewardVideo();
@@ -1086,8 +1090,8 @@ public class Main : MonoBehaviour
 		            copy.SetParent(lvlObj.Object.parent);
 		            sequence.Insert(0.0f,
 			            copy.DOMove(copy.position + new Vector3(0, -2.5f, 0), animDuration * 0.5f)
-				            .SetEase(Ease.OutQuart))
-			            .OnComplete(() => Destroy(copy.gameObject));
+				            .SetEase(Ease.OutQuart)
+				            .OnComplete(() => Destroy(copy.gameObject)));
 
 		            stateChange.Add(lvlObj, Change.Teleport);
 

@@ -333,7 +333,7 @@ public class Menu : MonoBehaviour
                 if (btnWidth == 0)
                 {
                     btnWidth = rect.width;
-                    firstX = -0.5f * (btnWidth * nrCols + vSpace * (nrCols - 1)) + 0.5f * btnWidth;
+                    firstX = -0.5f * (btnWidth * nrCols + hSpace * (nrCols - 1)) + 0.5f * btnWidth;
                 }
 
                 lvlBtn.localPosition = new Vector3(firstX + (btnWidth + hSpace) * c, buttonStartY - (btnWidth + vSpace) * r);

@@ -133,7 +133,7 @@ public class PlayGamesSaveGame : MonoBehaviour
             }
             catch (Exception e)
             {
-                e.ToString();
+                Debug.Log(e.Message);
             }
         }
 

@@ -61,6 +61,7 @@ namespace UnityEngine
             pendingScene = null;
             activeScene = "";
             Quit = false;
+            Application.isMobilePlatform = false;
             Time.time = Time.realtimeSinceStartup = 0;
             Input.Clear();
             Social.SignOut();
@@ -308,7 +309,8 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
+        /// <summary>False unless a test sets it.</summary>
+        public static bool isMobilePlatform { get; set; }
 
         public static void OpenURL(string url) { Debug.Log("Open URL: " + url); }
 

@@ -150,6 +150,13 @@ public class JobTests
 
         Assert.Equal(LevelCompletion.Skipped, GameManager.Instance.GetLevelCompletion("ori", 1));
         Assert.EndsWith("Load DoorTurial" + Environment.NewLine, play.Log.ToString());
+
+        Application.isMobilePlatform = true;
+        Assert.True(play.Click("NextBtn"));
+        Assert.Equal(LevelCompletion.NotCompleted, GameManager.Instance.GetLevelCompletion("ori", 2));
+        Assert.Equal(1, GameObject.Find("wipe").transform.localScale.x);
+        play.Key(KeyCode.DownArrow);
+        Assert.Equal("1 / 45", play.Score);
     }
 
     [Fact]
