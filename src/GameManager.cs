@@ -313,8 +313,7 @@ public class GameManager : MonoBehaviour
 
 		string nextPackId = (nextPackIndex >= packIds.Count) ? "the_end" : packIds[nextPackIndex];
 
-		LevelInfo next = new LevelInfo { packId = nextPackId, levelNr = levelIndex };
-		return next;
+		return new LevelInfo { packId = nextPackId, levelNr = levelIndex };
 	}
 
 	public LevelInfo GetLastLevelCompleted()

@@ -122,7 +122,7 @@ public class LevelBuilder : MonoBehaviour
 
 		if(levelObject != null)
 		{
-			LevelObject lvlObject = new LevelObject((Transform)Instantiate(levelObject, position, rotation), type, gameCoordinate);
+			LevelObject lvlObject = new LevelObject(Instantiate(levelObject, position, rotation), type, gameCoordinate);
 			objects.Add(lvlObject);
 		}
 
@@ -130,12 +130,12 @@ public class LevelBuilder : MonoBehaviour
 		// bring their own ground are left out.
 		if(!mapTile.below && UseGround(type))
 		{
-			LevelObject lvlObject = new LevelObject((Transform)Instantiate(tile, Mathy.CoordinateToPosition(gameCoordinate, -0.5f), Quaternion.identity), LevelObjectType.Nothing, gameCoordinate);
+			LevelObject lvlObject = new LevelObject(Instantiate(tile, Mathy.CoordinateToPosition(gameCoordinate, -0.5f), Quaternion.identity), LevelObjectType.Nothing, gameCoordinate);
 			objects.Add(lvlObject);
 		}
 		else if(mapTile.below && UseGround(type))
 		{
-			LevelObject lvlObject = new LevelObject((Transform)Instantiate(pit, Mathy.CoordinateToPosition(gameCoordinate), Quaternion.identity), LevelObjectType.Pit, gameCoordinate);
+			LevelObject lvlObject = new LevelObject(Instantiate(pit, Mathy.CoordinateToPosition(gameCoordinate), Quaternion.identity), LevelObjectType.Pit, gameCoordinate);
 			objects.Add(lvlObject);
 		}
 
@@ -144,7 +144,7 @@ public class LevelBuilder : MonoBehaviour
 		{
 			Transform goalTransform = mapTile.below ? goalPit : goal;
 			Vector3 goalPosition = mapTile.below ? Mathy.CoordinateToPosition(gameCoordinate, -1.5f) : Mathy.CoordinateToPosition(gameCoordinate, -0.5f);
-			LevelObject lvlObject = new LevelObject((Transform)Instantiate(goalTransform, goalPosition, Quaternion.identity), LevelObjectType.Goal, gameCoordinate);
+			LevelObject lvlObject = new LevelObject(Instantiate(goalTransform, goalPosition, Quaternion.identity), LevelObjectType.Goal, gameCoordinate);
 			objects.Add(lvlObject);
 		}
 
@@ -153,7 +153,7 @@ public class LevelBuilder : MonoBehaviour
 
 	public LevelObject GetLavaIced(Vector2 coordinate)
 	{
-		return new LevelObject((Transform)Instantiate(lavaIced, Mathy.CoordinateToPosition(coordinate), Quaternion.identity), LevelObjectType.Pit, coordinate);
+		return new LevelObject(Instantiate(lavaIced, Mathy.CoordinateToPosition(coordinate), Quaternion.identity), LevelObjectType.Pit, coordinate);
 	}
 	
 	private bool UseGround(LevelObjectType type)

@@ -347,7 +347,7 @@ public class Main : MonoBehaviour
             for (int col = 0; col < w; col++)
             {
                 var lhPosition = new Vector2(col - lenghtMid, rowId - heightMid);
-                var hed = (Transform)Instantiate(hedge, Mathy.CoordinateToPosition(lhPosition), Quaternion.identity);
+                var hed = Instantiate(hedge, Mathy.CoordinateToPosition(lhPosition), Quaternion.identity);
                 hed.SetParent(the_new_world);
             }
         }
@@ -356,7 +356,7 @@ public class Main : MonoBehaviour
 
         if (levelClassName == "Move1")
         {
-            var tut = (Transform)Instantiate(tutorial, new Vector3(0, 1.5f, 0), Quaternion.identity);
+            var tut = Instantiate(tutorial, new Vector3(0, 1.5f, 0), Quaternion.identity);
             tut.SetParent(the_new_world);
             gameUi.showFirstLevelFirstTimeUi();
         }
@@ -493,7 +493,7 @@ public class Main : MonoBehaviour
                             }
                         }
 
-                        var slide = new Assets.Movers.InstantSlide(lvlObj, Mathy.CoordinateToPosition(position, lvlObj.Position3D().y));
+                        var slide = new InstantSlide(lvlObj, Mathy.CoordinateToPosition(position, lvlObj.Position3D().y));
                         sequence.Insert(0.0f, DOTween.To(() =>
                         {
                             return slide.time;
@@ -506,7 +506,7 @@ public class Main : MonoBehaviour
                         break;
 
                     case LevelObjectType.Boulder:
-                        var br = new Assets.Movers.BoulderRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
+                        var br = new BoulderRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
                         sequence.Insert(0.0f, DOTween.To(() =>
                         {
                             return br.rotation;
@@ -526,7 +526,7 @@ public class Main : MonoBehaviour
                         bool blocked = others.Count > 0;
                         if (!blocked)
                         {
-                            var brr = new Assets.Movers.BoulderRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
+                            var brr = new BoulderRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
                             sequence.Insert(0.0f, DOTween.To(() =>
                             {
                                 return brr.rotation;
@@ -549,7 +549,7 @@ public class Main : MonoBehaviour
                         break;
 
                     case LevelObjectType.Fatty:
-                        var fr = new Assets.Movers.HeroRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
+                        var fr = new HeroRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
                         sequence.Insert(0.0f, DOTween.To(() =>
                         {
                             return fr.rotation;
@@ -563,7 +563,7 @@ public class Main : MonoBehaviour
                         break;
 
                     case LevelObjectType.Hero:
-                        var hr = new Assets.Movers.HeroRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
+                        var hr = new HeroRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
                         sequence.Insert(0.0f, DOTween.To(() =>
                         {
                             return hr.rotation;
@@ -583,7 +583,7 @@ public class Main : MonoBehaviour
                         break;
 
                     case LevelObjectType.Olmec:
-                        var or = new Assets.Movers.BoulderRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
+                        var or = new BoulderRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
                         sequence.Insert(0.0f, DOTween.To(() =>
                         {
                             return or.rotation;
@@ -603,7 +603,7 @@ public class Main : MonoBehaviour
                         // across its length and slides along it.
                         if (Queries.Alone(lvlObj, levelObjects))
                         {
-                            var slr = new Assets.Movers.SingleLogRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector, dir);
+                            var slr = new SingleLogRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector, dir);
                             sequence.Insert(0.0f, DOTween.To(() =>
                             {
                                 return slr.rotation;
@@ -618,7 +618,7 @@ public class Main : MonoBehaviour
                         else if (lvlObj.Type == LevelObjectType.HorizontalLog && Mathy.Vertical(dir)
                             || lvlObj.Type == LevelObjectType.VerticalLog && Mathy.Horizontal(dir))
                         {
-                            var lr = new Assets.Movers.LogRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
+                            var lr = new LogRoll(lvlObj, lvlObj.Object.position + offsetStatic, dirVector);
                             sequence.Insert(0.0f, DOTween.To(() =>
                             {
                                 return lr.rotation;
@@ -788,8 +788,7 @@ public class Main : MonoBehaviour
         // rely on this.
         foreach (var mover in movers)
         {
-            Vector2 newCoord = Mathy.PositionToCoordinate(mover.Object.position);
-            mover.Position2D = newCoord;
+            mover.Position2D = Mathy.PositionToCoordinate(mover.Object.position);
             mover.Object.position = Mathy.CoordinateToPosition(mover.Position2D, mover.Object.position.y);
         }
 

@@ -103,7 +103,7 @@ public class Menu : MonoBehaviour
         infoPanel.SetParent(motherPanel);
         infoPanel.localScale = Vector3.one;
         infoPanel.localPosition = new Vector3(1920 * panels.Count, 0, 0);
-        panels.Add(infoPanel.GetComponent<RectTransform>());
+        panels.Add(infoPanel);
 
         //Mute button start invalid
         var muteBtn = GameObject.Find("Mute");
@@ -267,7 +267,7 @@ public class Menu : MonoBehaviour
         // then display planets rising from the ground
         if (newInfo.levelNr == 0 && newInfo.packId != "the_end")
         {
-            Transform pack = (Transform)Instantiate(openPack, Vector3.zero, Quaternion.identity);
+            Transform pack = Instantiate(openPack, Vector3.zero, Quaternion.identity);
 
             pack.SetParent(panels[currentPanel()]);
             pack.localScale = Vector3.one;
@@ -286,9 +286,7 @@ public class Menu : MonoBehaviour
 
     public void OnOptionsClicked()
     {
-        var cap = GameObject.Find("CanvasOptions");
-        var can = cap.GetComponent<Canvas>();
-        can.enabled = true;
+        GameObject.Find("CanvasOptions").GetComponent<Canvas>().enabled = true;
     }
 
     public void OnGameCenterClicked()

@@ -18,8 +18,7 @@ public class Options : MonoBehaviour {
 	}
 
     public void OnCloseClicked() {
-        var can = GetComponent<Canvas>();
-        can.enabled = false;
+        GetComponent<Canvas>().enabled = false;
     }
 
     public void OnNoAdsClicked()
