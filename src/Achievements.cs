@@ -187,15 +187,15 @@ public class Achievements : MonoBehaviour {
     }
 
     private bool HasAllGoldInPack(string packId) {
-        bool shouldGold = true;
+        bool hasAllGold = true;
 
         for (int i = 0; i < 32; i++) {
             if (GameManager.Instance.GetLevelCompletion(packId, i) != LevelCompletion.Gold) {
-                shouldGold = false;
+                hasAllGold = false;
                 break;
             }
         }
-        return shouldGold;
+        return hasAllGold;
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ public struct LevelInfo : IEquatable<LevelInfo>
 public class SaveGame
 {
 	/// <summary>
-	/// Keys have the form "packId_levelNr", for example "orig_3", and are built by
+	/// Keys have the form "packId_levelNr", for example "ori_3", and are built by
 	/// GetFullLevelName.
 	/// </summary>
 	public Dictionary<string, LevelCompletion> levelData;
@@ -219,7 +219,7 @@ public class GameManager : MonoBehaviour
 			string type = skipped?"skipped":"solved";
 			Dictionary<string,object> eventData = new Dictionary<string, object>();
 			eventData.Add("type",type);
-			Analytics.CustomEvent("lvl.done."+Instance.GetFullLevelName(packId,levelNr), eventData);
+			Analytics.CustomEvent("lvl.done."+GetFullLevelName(packId,levelNr), eventData);
 		}
 
 		// The result is written to the local file first and then to the cloud copy.
@@ -304,11 +304,11 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public LevelInfo GetNext(string packId, int levelNr)
 	{
-		int nrOfLevelsInPack = 31;
+		int lastLevelNr = 31;
 		List<string> packIds = GetPackIds ();
 		int packIndex = packIds.IndexOf(packId);
 		packIndex = (packIndex == -1) ? 0 : packIndex;
-		int levelIndex = (levelNr < nrOfLevelsInPack) ? levelNr + 1 : 0;
+		int levelIndex = (levelNr < lastLevelNr) ? levelNr + 1 : 0;
 		int nextPackIndex = (levelIndex == 0) ? packIndex + 1 : packIndex;
 
 		string nextPackId = (nextPackIndex >= packIds.Count) ? "the_end" : packIds[nextPackIndex];

@@ -46,7 +46,7 @@ public class Main : MonoBehaviour
 
     public readonly float animDuration = 0.22f;
     private float inputSlackInSeconds = 0.1f;
-    private Transform the_new_world;
+    private Transform worldRoot;
 
     private List<LevelObject> world;
     private List<LevelObject> hades;
@@ -88,7 +88,7 @@ public class Main : MonoBehaviour
 	    score = GameObject.Find("Score").GetComponent<Score>();
         gameUi = GameObject.Find("Canvas").GetComponent<InGameUi>();
         builder = GameObject.Find("LevelBuilder").GetComponent<LevelBuilder>();
-        the_new_world = new GameObject("World").transform;
+        worldRoot = new GameObject("World").transform;
         world = new List<LevelObject>();
         hades = new List<LevelObject>();
         lavaAnimations = new List<Tween>();
@@ -214,7 +214,7 @@ public class Main : MonoBehaviour
 
         state = State.Ready;
         Camera.main.transform.position = cameraPosition;
-        PlayLeveNumber();
+        PlayLevelNumber();
     }
 
     private void SkipLevel()
@@ -287,7 +287,7 @@ public class Main : MonoBehaviour
         var length = lvl.GetLength(1);
 
         var heightMid = Mathf.FloorToInt(height / 2f);
-        var lenghtMid = Mathf.FloorToInt(length / 2f);
+        var lengthMid = Mathf.FloorToInt(length / 2f);
 
         for (int row = 0; row < height; row++)
         {
@@ -295,14 +295,14 @@ public class Main : MonoBehaviour
             {
                 // Grid coordinates are centred on the board: col 0 of a 7-wide level sits at x =
                 // -3.
-                var theNewPosition = new Vector2(col - lenghtMid, row - heightMid);
+                var coordinate = new Vector2(col - lengthMid, row - heightMid);
                 LevelObjectType objType = lvl[row, col].type;
 
-                var lvlObjects = builder.GetLevelObjects(new IntVector2(col, row), theNewPosition, lvl);
+                var lvlObjects = builder.GetLevelObjects(new IntVector2(col, row), coordinate, lvl);
                 foreach (var lvlObject in lvlObjects)
                 {
                     world.Add(lvlObject);
-                    lvlObject.Object.SetParent(the_new_world);	    
+                    lvlObject.Object.SetParent(worldRoot);	    
 
                     if (lvlObject.MovesInGroup())
                     {
@@ -313,16 +313,16 @@ public class Main : MonoBehaviour
 
                         if (objType == LevelObjectType.VerticalLog)
                         {
-                            previous = Mathy.GetNextCoordinate(theNewPosition, Direction.Up);
+                            previous = Mathy.GetNextCoordinate(coordinate, Direction.Up);
                         }
                         else if (objType == LevelObjectType.HorizontalLog)
                         {
-                            previous = Mathy.GetNextCoordinate(theNewPosition, Direction.Left);
+                            previous = Mathy.GetNextCoordinate(coordinate, Direction.Left);
                         }
-                        var during = Queries.FindByPosition(previous, world).Where(o => o.Type == objType).ToList();
-                        if (during.Count == 1)
+                        var previousPieces = Queries.FindByPosition(previous, world).Where(o => o.Type == objType).ToList();
+                        if (previousPieces.Count == 1)
                         {
-                            lvlObject.GroupId = during.First().GroupId;
+                            lvlObject.GroupId = previousPieces.First().GroupId;
                         }
                         else
                         {
@@ -346,9 +346,9 @@ public class Main : MonoBehaviour
             var rowId = i == 0 ? -1 : h;
             for (int col = 0; col < w; col++)
             {
-                var lhPosition = new Vector2(col - lenghtMid, rowId - heightMid);
-                var hed = Instantiate(hedge, Mathy.CoordinateToPosition(lhPosition), Quaternion.identity);
-                hed.SetParent(the_new_world);
+                var hedgeCoordinate = new Vector2(col - lengthMid, rowId - heightMid);
+                var hedgeTile = Instantiate(hedge, Mathy.CoordinateToPosition(hedgeCoordinate), Quaternion.identity);
+                hedgeTile.SetParent(worldRoot);
             }
         }
 
@@ -357,7 +357,7 @@ public class Main : MonoBehaviour
         if (levelClassName == "Move1")
         {
             var tut = Instantiate(tutorial, new Vector3(0, 1.5f, 0), Quaternion.identity);
-            tut.SetParent(the_new_world);
+            tut.SetParent(worldRoot);
             gameUi.showFirstLevelFirstTimeUi();
         }
         else
@@ -378,7 +378,7 @@ public class Main : MonoBehaviour
 
         KillAllFreeAnimations();
 
-        foreach (Transform child in the_new_world)
+        foreach (Transform child in worldRoot)
         {
             Destroy(child.gameObject);
         }
@@ -686,23 +686,23 @@ public class Main : MonoBehaviour
             }
         }
 
-        foreach (var theChecked in toCheck)
+        foreach (var checkedObject in toCheck)
         {
-            if(lvlObject.MovedByPlayer() && theChecked.Moveable() && Queries.CanMoveFrom(theChecked, world)
-                || lvlObject.Type == LevelObjectType.Kamikaze && theChecked.CanExplode()
+            if(lvlObject.MovedByPlayer() && checkedObject.Moveable() && Queries.CanMoveFrom(checkedObject, world)
+                || lvlObject.Type == LevelObjectType.Kamikaze && checkedObject.CanExplode()
                 || lvlObject.Type == LevelObjectType.Breakable ||
-                lvlObject.GroupId == theChecked.GroupId && lvlObject.Moveable() || theChecked.MovedByPlayer())
+                lvlObject.GroupId == checkedObject.GroupId && lvlObject.Moveable() || checkedObject.MovedByPlayer())
             {
-                if (theChecked.Moveable() && Queries.IsOnSameLayer(lvlObject, theChecked))
+                if (checkedObject.Moveable() && Queries.IsOnSameLayer(lvlObject, checkedObject))
                 {
 
-                    var bomb = lvlObject.Type == LevelObjectType.Kamikaze && theChecked.CanExplode();
+                    var bomb = lvlObject.Type == LevelObjectType.Kamikaze && checkedObject.CanExplode();
                     var breakable = lvlObject.Type == LevelObjectType.Breakable;
 
                     // A bomb hitting something explosive, or a breakable hitting anything, stops
                     // the chain here: the target is not pushed further, but the pusher still
                     // counts as moving.
-                    HashSet<LevelObject> others = bomb || breakable? new HashSet<LevelObject>() : GetMoversFromRollingObject(theChecked, dir, world, lookedAt);
+                    HashSet<LevelObject> others = bomb || breakable? new HashSet<LevelObject>() : GetMoversFromRollingObject(checkedObject, dir, world, lookedAt);
                     if (others.Count > 0 || bomb || breakable)
                     {
                         collisionObjects.UnionWith(others);
@@ -862,33 +862,33 @@ public class Main : MonoBehaviour
         if (Queries.AllTogglesPressed(world))
         {
             List<LevelObject> doors = world.Where(x => x.Type == LevelObjectType.Door).ToList();
-            List<LevelObject> noneDoors = world.Where(x => x.Type != LevelObjectType.Door).ToList();
+            List<LevelObject> nonDoors = world.Where(x => x.Type != LevelObjectType.Door).ToList();
             bool opensSomething = false;
-            foreach (var output in doors)
+            foreach (var door in doors)
             {
-                if (output.Active)
+                if (door.Active)
                 {
                     opensSomething = true;
-                    stateChange.Add(output, Change.Other);
-                    output.Active = false;
+                    stateChange.Add(door, Change.Other);
+                    door.Active = false;
 
                     sequence.Insert(0.0f,
-                        output.Object.DOMove(Mathy.CoordinateToPosition(output.Position2D, output.Object.position.y - 1), animDuration * 0.50f).SetEase(Ease.InOutQuad)
+                        door.Object.DOMove(Mathy.CoordinateToPosition(door.Position2D, door.Object.position.y - 1), animDuration * 0.50f).SetEase(Ease.InOutQuad)
                         );
                     // Objects standing on an opened door that is below ground fall with it, group
-                    // and all. Drop is tested against noneDoors because the door below still
+                    // and all. Drop is tested against nonDoors because the door below still
                     // counts as a floor in the world list.
-                    if (output.Position3D().y < 0)
+                    if (door.Position3D().y < 0)
                     {
-                        var occupying = Queries.FindByPosition(output.Position2D, world);
+                        var occupying = Queries.FindByPosition(door.Position2D, world);
                         foreach (var firstInStack in occupying)
                         {
                             var group = Queries.GetGroup(firstInStack.GroupId, world);
-                            if (firstInStack.Equals(output))
+                            if (firstInStack.Equals(door))
                             {
                                 continue;
                             }
-                            if (firstInStack.HasGravity() && Queries.WillDrop(firstInStack, noneDoors))
+                            if (firstInStack.HasGravity() && Queries.WillDrop(firstInStack, nonDoors))
                             {
                                 foreach (var sameGroupMember in group)
                                 {
@@ -913,20 +913,20 @@ public class Main : MonoBehaviour
         var kamikazes = Queries.FindByType(LevelObjectType.Kamikaze, movers);
         foreach(var kamikaze in kamikazes)
         {
-            var hasKamikaze = false;
-            var tickOff = world.Where(x => x.Position2D == kamikaze.Position2D && x.CanExplode() && Queries.IsOnSameLayer(kamikaze, x)).ToList();
+            var exploded = false;
+            var explosives = world.Where(x => x.Position2D == kamikaze.Position2D && x.CanExplode() && Queries.IsOnSameLayer(kamikaze, x)).ToList();
             // Explodes only when the bomb shares its tile and layer with at least one other
             // explosive object. With exactly two, both die; otherwise only those on the bomb's
             // layer die, which the query already guarantees.
-            if (tickOff.Count > 1)
+            if (explosives.Count > 1)
             {                
-                foreach (var exploding in tickOff)
+                foreach (var exploding in explosives)
                 {
-                    if (tickOff.Count == 2 || Queries.IsOnSameLayer(kamikaze, exploding))
+                    if (explosives.Count == 2 || Queries.IsOnSameLayer(kamikaze, exploding))
                     {
 	                    stateChange.Add(exploding, Change.Other);
                         KillLevelObject(exploding);
-                        hasKamikaze = true;
+                        exploded = true;
                         resolved = true;
                         if (exploding.Type == LevelObjectType.Olmec)
                         {
@@ -935,7 +935,7 @@ public class Main : MonoBehaviour
                     }
                 }
             }
-            if (hasKamikaze)
+            if (exploded)
             {
                 Sounds.Instance.playFx(Sounds.Instance.explosion);
                 Instantiate(explosionAnim, kamikaze.Object.position - new Vector3(0, -0.5f, 0), Quaternion.identity);
@@ -1045,7 +1045,7 @@ public class Main : MonoBehaviour
                         stateChange.Add(lava, Change.Other);
                         KillLevelObject(lava);
                         var iced = builder.GetLavaIced(lava.Position2D);
-                        iced.Object.SetParent(the_new_world);
+                        iced.Object.SetParent(worldRoot);
                         stateChange.Add(iced, Change.Spawn);
                         this.world.Add(iced);
                     }
@@ -1416,10 +1416,10 @@ public class Main : MonoBehaviour
             hero.Object.GetComponentInChildren<Animator>().Play("Start");
             Sounds.Instance.playFx(Sounds.Instance.duckLand);
         }
-        PlayLeveNumber();
+        PlayLevelNumber();
     }
 
-    private void PlayLeveNumber()
+    private void PlayLevelNumber()
     {
         var levelText = GameObject.Find("LevelNumber");
         // Move1 is the tutorial level and shows no number; levels are shown one-based.

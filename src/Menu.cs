@@ -27,8 +27,8 @@ public class Menu : MonoBehaviour
     private RectTransform motherPanel;
     private List<RectTransform> panels;
     private EventSystem eventSystem;
-    private RectTransform nextLevelPackBtn1;
-    private RectTransform fakenlpBtn1;
+    private RectTransform nextLevelPackBtn;
+    private RectTransform fakeNextLevelPackBtn;
     private GameObject options;
     private DateTime savegameLastModified;
 
@@ -164,15 +164,15 @@ public class Menu : MonoBehaviour
 
             if (lvlPackBtn != null)
             {
-                nextLevelPackBtn1 = lvlPackBtn.GetComponent<RectTransform>();
-                nextLevelPackBtn1.gameObject.SetActive(false);
+                nextLevelPackBtn = lvlPackBtn.GetComponent<RectTransform>();
+                nextLevelPackBtn.gameObject.SetActive(false);
 
                 // Create a new level-pack-btn for the new panel
-                fakenlpBtn1 = Instantiate<RectTransform>(ButtonForLevelAvailability(LevelAvailability.Unavailable));
-                fakenlpBtn1.SetParent(nextLevelPackBtn1.transform.parent);
-                fakenlpBtn1.localScale = nextLevelPackBtn1.transform.localScale;
-                fakenlpBtn1.localPosition = nextLevelPackBtn1.transform.localPosition;
-                fakenlpBtn1.GetComponentInChildren<Text>().text = 1.ToString();
+                fakeNextLevelPackBtn = Instantiate<RectTransform>(ButtonForLevelAvailability(LevelAvailability.Unavailable));
+                fakeNextLevelPackBtn.SetParent(nextLevelPackBtn.transform.parent);
+                fakeNextLevelPackBtn.localScale = nextLevelPackBtn.transform.localScale;
+                fakeNextLevelPackBtn.localPosition = nextLevelPackBtn.transform.localPosition;
+                fakeNextLevelPackBtn.GetComponentInChildren<Text>().text = 1.ToString();
             }
         }
     }
@@ -271,7 +271,7 @@ public class Menu : MonoBehaviour
 
             pack.SetParent(panels[currentPanel()]);
             pack.localScale = Vector3.one;
-            pack.position = nextLevelPackBtn1.position;
+            pack.position = nextLevelPackBtn.position;
 
             DOVirtual.DelayedCall(0.1f, OpenLevelOneAfterLevelPackUp);
         }
@@ -279,8 +279,8 @@ public class Menu : MonoBehaviour
 
     public void OpenLevelOneAfterLevelPackUp()
     {
-        Destroy(fakenlpBtn1.gameObject);
-        nextLevelPackBtn1.gameObject.SetActive(true);
+        Destroy(fakeNextLevelPackBtn.gameObject);
+        nextLevelPackBtn.gameObject.SetActive(true);
         Sounds.Instance.playFx(Sounds.Instance.openPack);
     }
 
